@@ -91,6 +91,7 @@ namespace AppServerStub
         {
             LoginNeeded(ProviderName);
             RecsOut = Params.Length;
+            OwnerData = CommandText;
             return Params;
         }
 
