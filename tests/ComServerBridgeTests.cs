@@ -1,6 +1,4 @@
-using System;
 using System.Runtime.InteropServices;
-using AppServerBridge;
 using Xunit;
 
 namespace AppServerBridge.Tests

@@ -5,8 +5,6 @@ using System;
 using System.Threading;
 using AppServerStub;
 
-using (var server = new StandInServer(int.Parse(args[0])))
-{
-    Console.WriteLine($"Stand-in application server listening on 127.0.0.1:{server.Port}");
-    Thread.Sleep(Timeout.Infinite);
-}
+var server = new StandInServer(int.Parse(args[0]));
+Console.WriteLine($"Stand-in application server listening on 127.0.0.1:{server.Port}");
+Thread.Sleep(Timeout.Infinite);
