@@ -12,6 +12,7 @@ namespace AppServerStub
         bool loggedIn;
         readonly List<string> providers = new List<string>();
 
+        // Faults a call outside a logged-in session, and records the provider a Midas call names.
         void LoginNeeded(string providerName = null)
         {
             if (!loggedIn) throw new InvalidOperationException("login needed");

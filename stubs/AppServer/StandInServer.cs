@@ -18,7 +18,7 @@ namespace AppServerStub
 {
     public class StandInServer : IDisposable
     {
-        const string Ns = "http://kactus";
+        static readonly string Ns = typeof(IAppServerWcf).GetCustomAttribute<ServiceContractAttribute>().Namespace;
         static readonly MessageVersion Version = MessageVersion.Soap12WSAddressing10;
         readonly TcpListener listener;
         readonly List<TcpClient> clients = new List<TcpClient>();
