@@ -312,12 +312,14 @@ namespace AppServerBridge
 
         /// <summary>
         /// The values are saved before the channel is built, so a later reconnect reuses the same
-        /// endpoint arguments.
+        /// endpoint arguments. The channel being replaced is aborted, which releases it and its
+        /// server session at once, even when the connection is already gone.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using AppServerStub;
 using Xunit;
 
@@ -202,6 +203,15 @@ namespace AppServerBridge.Tests
             RestartServer();
             var ex = Assert.Throws<COMException>(() => client.GenerarRMT(new object[] { 1 }));
             Assert.Equal("user and password are both needed", ex.Message);
+        }
+
+        [Fact]
+        public void ANewChannelReleasesTheOneItReplaces()
+        {
+            LogIn();
+            client.Set_Appserver("localhost", server.Port.ToString());
+            LogIn();
+            Assert.True(SpinWait.SpinUntil(() => server.OpenSessions == 1, 5000));
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using AppServerBridge.ServiceReference;
@@ -22,6 +23,7 @@ namespace AppServerStub
         static readonly MessageVersion Version = MessageVersion.Soap12WSAddressing10;
         readonly TcpListener listener;
         readonly List<TcpClient> clients = new List<TcpClient>();
+        int openSessions;
 
         /// <summary>Starts listening on the loopback address; port 0 takes a free one.</summary>
         public StandInServer(int port)
@@ -32,6 +34,9 @@ namespace AppServerStub
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        /// <summary>How many connections, each one session, the clients still hold open.</summary>
+        public int OpenSessions => Volatile.Read(ref openSessions);
 
         /// <summary>Stops as a server goes down: the listener and every open connection close.</summary>
         public void Dispose()
@@ -61,6 +66,7 @@ namespace AppServerStub
         void Serve(TcpClient client)
         {
             var session = new AppServerSession();
+            Interlocked.Increment(ref openSessions);
             try
             {
                 var stream = client.GetStream();
@@ -84,6 +90,7 @@ namespace AppServerStub
                 }
             }
             catch (Exception) { } // the connection closed
+            finally { Interlocked.Decrement(ref openSessions); }
         }
 
         static byte[] Dispatch(byte[] envelope, AppServerSession session)
