@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using AppServerBridge.ServiceReference;
@@ -23,7 +22,6 @@ namespace AppServerStub
         static readonly MessageVersion Version = MessageVersion.Soap12WSAddressing10;
         readonly TcpListener listener;
         readonly List<TcpClient> clients = new List<TcpClient>();
-        int openSessions;
 
         /// <summary>Starts listening on the loopback address; port 0 takes a free one.</summary>
         public StandInServer(int port)
@@ -36,7 +34,7 @@ namespace AppServerStub
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         /// <summary>How many connections, each one session, the clients still hold open.</summary>
-        public int OpenSessions => Volatile.Read(ref openSessions);
+        public int OpenSessions { get { lock (clients) return clients.Count; } }
 
         /// <summary>Stops as a server goes down: the listener and every open connection close.</summary>
         public void Dispose()
@@ -66,7 +64,6 @@ namespace AppServerStub
         void Serve(TcpClient client)
         {
             var session = new AppServerSession();
-            Interlocked.Increment(ref openSessions);
             try
             {
                 var stream = client.GetStream();
@@ -90,7 +87,7 @@ namespace AppServerStub
                 }
             }
             catch (Exception) { } // the connection closed
-            finally { Interlocked.Decrement(ref openSessions); }
+            finally { lock (clients) clients.Remove(client); }
         }
 
         static byte[] Dispatch(byte[] envelope, AppServerSession session)
