@@ -48,7 +48,7 @@ namespace AppServerBridge
         /// This text is appended to the exception type name when a call times out. The client sees
         /// "System.TimeoutException" followed by this text, with no separator.
         /// </summary>
-        private const string Message = "Su Sesión ha expirado, por favor ingrese nuevamente";
+        private const string SessionExpiredMessage = "Su Sesión ha expirado, por favor ingrese nuevamente";
         /// <summary>
         /// These fields keep the last endpoint arguments and login input so InicializaServer can
         /// rebuild the channel and log in again on its own after the connection drops.
@@ -91,7 +91,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -139,7 +139,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -177,7 +177,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -205,7 +205,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -230,7 +230,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -256,7 +256,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -282,7 +282,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -390,7 +390,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -420,7 +420,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -446,7 +446,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -482,7 +482,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -512,7 +512,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -540,7 +540,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -576,7 +576,7 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
