@@ -161,8 +161,7 @@ namespace AppServerBridge
 
             try
             {
-                var result = com.AS_DataRequest(ProviderName, DataConv);
-                return result;
+                return com.AS_DataRequest(ProviderName, DataConv);
             }
             catch (FaultException ex)
             {
@@ -172,8 +171,7 @@ namespace AppServerBridge
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
                 InicializaServer();
-                var result = com.AS_DataRequest(ProviderName, DataConv);
-                return result;
+                return com.AS_DataRequest(ProviderName, DataConv);
             }
             catch (TimeoutException ex)
             {
@@ -335,11 +333,10 @@ namespace AppServerBridge
                 // The input is saved before the cast and the call, so even a failed login attempt
                 // becomes the input replayed on the next reconnect.
                 g_data_in = p_data_in;
+                object[] pDataOUT;
                 // A non-array argument throws InvalidCastException here, and the general handler
                 // below reports it.
-                var pDataIN = (object[])p_data_in;
-                object[] pDataOUT;
-                int res = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int res = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return res;
             }
@@ -462,8 +459,7 @@ namespace AppServerBridge
             {
                 // The cast is inside the try block, so a non-array argument is reported as a
                 // COMException carrying the type name of InvalidCastException.
-                object[] tmpArray = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(tmpArray, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTempo);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTempo);
                 pDataOUT = pDataOUTTempo;
             }
             catch (FaultException ex)
@@ -474,10 +470,7 @@ namespace AppServerBridge
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
                 InicializaServer();
-                // The cast is repeated because the variable from the try block is out of scope in
-                // the catch block.
-                object[] tmpArray = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(tmpArray, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTempo);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTempo);
                 pDataOUT = pDataOUTTempo;
             }
             catch (TimeoutException ex)
@@ -494,9 +487,7 @@ namespace AppServerBridge
         {
             try
             {
-                var arrayPara = (object[])pDataIN;
-                var result = com.GenerarRMT(arrayPara);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -506,9 +497,7 @@ namespace AppServerBridge
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
                 InicializaServer();
-                var arrayPara = (object[])pDataIN;
-                var result = com.GenerarRMT(arrayPara);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (TimeoutException ex)
             {
@@ -524,8 +513,7 @@ namespace AppServerBridge
         {
             try
             {
-                var pDataINConv = (object[])pDataIN;
-                com.AsignaEmpresa(pDataINConv);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -535,8 +523,7 @@ namespace AppServerBridge
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
                 InicializaServer();
-                var pDataINConv = (object[])pDataIN;
-                com.AsignaEmpresa(pDataINConv);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (TimeoutException ex)
             {
@@ -553,8 +540,7 @@ namespace AppServerBridge
             object[] arrResult;
             try
             {
-                var arrConfig = (object[])pDataIN;
-                var result = com.EjecutarSQL(arrConfig, out arrResult, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out arrResult, out pStError);
                 pDataOUT = arrResult;
                 return result;
             }
@@ -566,12 +552,8 @@ namespace AppServerBridge
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
                 InicializaServer();
-                // Fresh locals are used because arrConfig and arrResult from the try block are out
-                // of scope in the catch block.
-                var arrConfigC = (object[])pDataIN;
-                object[] arrResultC;
-                var result = com.EjecutarSQL(arrConfigC, out arrResultC, out pStError);
-                pDataOUT = arrResultC;
+                var result = com.EjecutarSQL((object[])pDataIN, out arrResult, out pStError);
+                pDataOUT = arrResult;
                 return result;
             }
             catch (TimeoutException ex)
