@@ -347,7 +347,7 @@ namespace AppServerBridge
             catch (CommunicationException ex)
             {
                 // Esta excepción se detona cuando la máquina no es alcanzable o cuando el canal del cliente se aborta.
-                if (((System.ServiceModel.IClientChannel)com).State != System.ServiceModel.CommunicationState.Opened) throw new COMException(ex.Message);
+                if (((IClientChannel)com).State != CommunicationState.Opened) throw new COMException(ex.Message);
                 throw new COMException(ex.Message);
             }
             catch (TimeoutException ex)
